@@ -216,11 +216,11 @@ namespace PhotographerCS
                         {
                             // The file name has seconds resolution, so two shots in the same
                             // second write to the same file.
-                            image.Save(@"scripts\Photo\" + DateTime.Now.ToString("yyMMddHHmmss") + ".jpg", ImageFormat.Jpeg);
+                            image.Save(@"scripts/Photo/" + DateTime.Now.ToString("yyMMddHHmmss") + ".jpg", ImageFormat.Jpeg);
                         }
                         else
                         {
-                            image.Save(@"scripts\Photo\" + DateTime.Now.ToString("yyMMddHHmmss") + ".jpg", jgpEncoder, parameters);
+                            image.Save(@"scripts/Photo/" + DateTime.Now.ToString("yyMMddHHmmss") + ".jpg", jgpEncoder, parameters);
                         }
                     }
                     catch
