@@ -114,6 +114,7 @@ namespace PhotographerCS.Tests
             Camera camera = Raise();
             Hold(() => camera.Target.Z > 2, Keys.NumPad8);
             Hold(() => camera.Target.Z < 0, Keys.NumPad2);
+            Hold(() => camera.Target.X < -2, Keys.NumPad4);
             Hold(() => camera.Target.X > 2, Keys.NumPad6);
             Assert.InRange(camera.Target.X + camera.Target.Y, 9.5, 10.5);
             Hold(() => camera.Target.X < -2, Keys.NumPad4);
