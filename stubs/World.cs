@@ -89,7 +89,7 @@ namespace GTA
     public class Object
     {
         public readonly string Model;
-        public Vector3 Position, AttachOffset, AttachRotation;
+        public Vector3 Position;
         public Ped AttachedTo;
         public Bone AttachedBone;
 
@@ -99,8 +99,6 @@ namespace GTA
         {
             AttachedTo = ped;
             AttachedBone = bone;
-            AttachOffset = offset;
-            AttachRotation = rotation;
         }
 
         public void Delete() { lock (World.Objects) World.Objects.Remove(this); }
