@@ -189,38 +189,40 @@ namespace PhotographerCS
                     Wait(200);
                     try
                     {
-                        Bitmap image = new Bitmap(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height);
-                        System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(image);
-                        // Copies the whole primary screen, so the photo holds whatever the game
-                        // shows at that moment. It is sized from the screen, not from the game
-                        // window.
-                        g.CopyFromScreen(new Point(0, 0), new Point(0, 0), image.Size);
-                        g.Dispose();
-                        ImageCodecInfo jgpEncoder = null;
-                        ImageCodecInfo[] encoders = ImageCodecInfo.GetImageEncoders();
-                        for (int i = 0; i < encoders.Length; i++)
+                        using (Bitmap image = new Bitmap(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height))
                         {
-                            ImageCodecInfo ici = encoders[i];
-                            if (ici.FormatID == ImageFormat.Jpeg.Guid)
+                            System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(image);
+                            // Copies the whole primary screen, so the photo holds whatever the game
+                            // shows at that moment. It is sized from the screen, not from the game
+                            // window.
+                            g.CopyFromScreen(new Point(0, 0), new Point(0, 0), image.Size);
+                            g.Dispose();
+                            ImageCodecInfo jgpEncoder = null;
+                            ImageCodecInfo[] encoders = ImageCodecInfo.GetImageEncoders();
+                            for (int i = 0; i < encoders.Length; i++)
                             {
-                                jgpEncoder = ici;
-                                break;
+                                ImageCodecInfo ici = encoders[i];
+                                if (ici.FormatID == ImageFormat.Jpeg.Guid)
+                                {
+                                    jgpEncoder = ici;
+                                    break;
+                                }
                             }
-                        }
-                        EncoderParameter parameter = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 95L);
-                        EncoderParameters parameters = new EncoderParameters(1);
-                        parameters.Param[0] = parameter;
-                        // If no JPEG encoder is found, the code falls back to the default JPEG
-                        // save, which skips the quality 95 setting.
-                        if(jgpEncoder == null)
-                        {
-                            // The file name has seconds resolution, so two shots in the same
-                            // second write to the same file.
-                            image.Save(@"scripts/Photo/" + DateTime.Now.ToString("yyMMddHHmmss") + ".jpg", ImageFormat.Jpeg);
-                        }
-                        else
-                        {
-                            image.Save(@"scripts/Photo/" + DateTime.Now.ToString("yyMMddHHmmss") + ".jpg", jgpEncoder, parameters);
+                            EncoderParameter parameter = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 95L);
+                            EncoderParameters parameters = new EncoderParameters(1);
+                            parameters.Param[0] = parameter;
+                            // If no JPEG encoder is found, the code falls back to the default JPEG
+                            // save, which skips the quality 95 setting.
+                            if(jgpEncoder == null)
+                            {
+                                // The file name has seconds resolution, so two shots in the same
+                                // second write to the same file.
+                                image.Save(@"scripts/Photo/" + DateTime.Now.ToString("yyMMddHHmmss") + ".jpg", ImageFormat.Jpeg);
+                            }
+                            else
+                            {
+                                image.Save(@"scripts/Photo/" + DateTime.Now.ToString("yyMMddHHmmss") + ".jpg", jgpEncoder, parameters);
+                            }
                         }
                     }
                     catch
