@@ -56,7 +56,7 @@ namespace PhotographerCS
                     // The camera sits 0.55 up, the same height as the initial look-at Z, so the
                     // first view is level.
                     scope.Position = Player.Character.GetOffsetPosition(new Vector3(0, 0.1f, 0.55f));
-                    scope.LookAt(Player.Character.GetOffsetPosition(new Vector3(Photographer.MagicnumberX, Photographer.MagicnumberY, Photographer.MagicnumberZ)));
+                    scope.LookAt(Player.Character.GetOffsetPosition(new Vector3(Photographer.LookAtX, Photographer.LookAtY, Photographer.LookAtZ)));
                     scope.Activate();
                     Player.Character.Visible = false;
                     Player.Character.Task.ClearAllImmediately();
@@ -68,27 +68,27 @@ namespace PhotographerCS
                         {
                             // The upper limit is only checked for Z. NumPad2 can keep lowering it
                             // with no floor.
-                            if (Photographer.MagicnumberZ <= 20)
+                            if (Photographer.LookAtZ <= 20)
                             {
-                                Photographer.MagicnumberZ += 0.2f;
-                                scope.LookAt(Player.Character.GetOffsetPosition(new Vector3(Photographer.MagicnumberX, Photographer.MagicnumberY, Photographer.MagicnumberZ)));
+                                Photographer.LookAtZ += 0.2f;
+                                scope.LookAt(Player.Character.GetOffsetPosition(new Vector3(Photographer.LookAtX, Photographer.LookAtY, Photographer.LookAtZ)));
                             }
                             else
                             {
-                                Photographer.MagicnumberZ = 20f;
+                                Photographer.LookAtZ = 20f;
                             }
                         }
 
                         if (Photographer.Key2Pressed)
                         {
-                            if (Photographer.MagicnumberZ <= 20)
+                            if (Photographer.LookAtZ <= 20)
                             {
-                                Photographer.MagicnumberZ -= 0.2f;
-                                scope.LookAt(Player.Character.GetOffsetPosition(new Vector3(Photographer.MagicnumberX, Photographer.MagicnumberY, Photographer.MagicnumberZ)));
+                                Photographer.LookAtZ -= 0.2f;
+                                scope.LookAt(Player.Character.GetOffsetPosition(new Vector3(Photographer.LookAtX, Photographer.LookAtY, Photographer.LookAtZ)));
                             }
                             else
                             {
-                                Photographer.MagicnumberZ = 20f;
+                                Photographer.LookAtZ = 20f;
                             }
                         }
 
@@ -98,23 +98,23 @@ namespace PhotographerCS
                             // around the player instead of sliding sideways. When Y drops below
                             // zero it is pinned at 0 and the X step is undone, which stops the
                             // sweep at the player's side.
-                            if (Photographer.MagicnumberY >= 0)
+                            if (Photographer.LookAtY >= 0)
                             {
-                                if (Photographer.MagicnumberX < 0)
+                                if (Photographer.LookAtX < 0)
                                 {
-                                    Photographer.MagicnumberY += 0.2f;
+                                    Photographer.LookAtY += 0.2f;
                                 }
                                 else
                                 {
-                                    Photographer.MagicnumberY -= 0.2f;
+                                    Photographer.LookAtY -= 0.2f;
                                 }
-                                Photographer.MagicnumberX += 0.2f;
-                                scope.LookAt(Player.Character.GetOffsetPosition(new Vector3(Photographer.MagicnumberX, Photographer.MagicnumberY, Photographer.MagicnumberZ)));
+                                Photographer.LookAtX += 0.2f;
+                                scope.LookAt(Player.Character.GetOffsetPosition(new Vector3(Photographer.LookAtX, Photographer.LookAtY, Photographer.LookAtZ)));
                             }
                             else
                             {
-                                Photographer.MagicnumberY = 0;
-                                Photographer.MagicnumberX -= 0.2f;
+                                Photographer.LookAtY = 0;
+                                Photographer.LookAtX -= 0.2f;
                             }
                         }
 
@@ -122,23 +122,23 @@ namespace PhotographerCS
                         if (Photographer.Key4Pressed)
                         {
 
-                            if (Photographer.MagicnumberY >= 0)
+                            if (Photographer.LookAtY >= 0)
                             {
-                                if (Photographer.MagicnumberX > 0)
+                                if (Photographer.LookAtX > 0)
                                 {
-                                    Photographer.MagicnumberY += 0.2f;
+                                    Photographer.LookAtY += 0.2f;
                                 }
                                 else
                                 {
-                                    Photographer.MagicnumberY -= 0.2f;
+                                    Photographer.LookAtY -= 0.2f;
                                 }
-                                Photographer.MagicnumberX -= 0.2f;
-                                scope.LookAt(Player.Character.GetOffsetPosition(new Vector3(Photographer.MagicnumberX, Photographer.MagicnumberY, Photographer.MagicnumberZ)));
+                                Photographer.LookAtX -= 0.2f;
+                                scope.LookAt(Player.Character.GetOffsetPosition(new Vector3(Photographer.LookAtX, Photographer.LookAtY, Photographer.LookAtZ)));
                             }
                             else
                             {
-                                Photographer.MagicnumberY = 0;
-                                Photographer.MagicnumberX += 0.2f;
+                                Photographer.LookAtY = 0;
+                                Photographer.LookAtX += 0.2f;
                             }
                         }
 
@@ -163,9 +163,9 @@ namespace PhotographerCS
                         if (!Photographer.finding || Player.Character.isInAir || Player.Character.isDead)
                         {
                             Player.Character.Visible = true;
-                            Photographer.MagicnumberX = 0f;
-                            Photographer.MagicnumberY = 10f;
-                            Photographer.MagicnumberZ = 1f;
+                            Photographer.LookAtX = 0f;
+                            Photographer.LookAtY = 10f;
+                            Photographer.LookAtZ = 1f;
                             Photographer.finding = false;
                             Photographer.FinderView = false;
                             scope.Deactivate();
@@ -234,14 +234,14 @@ namespace PhotographerCS
                     Game.FadeScreenOut(1000);
                     // Turns the character toward where the camera was aimed, using 9 degrees per
                     // unit of X offset. For example, X = 5 turns the heading by 45.
-                    Player.Character.Heading -= Photographer.MagicnumberX * 9f;
+                    Player.Character.Heading -= Photographer.LookAtX * 9f;
                     Player.Character.Animation.Play(anims, "take_pictures", 8f, animflags);
                     Wait(1400);
                     Player.Character.Visible = true;
                     Game.FadeScreenIn(5);
-                    Photographer.MagicnumberX = 0f;
-                    Photographer.MagicnumberY = 10f;
-                    Photographer.MagicnumberZ = 1f;
+                    Photographer.LookAtX = 0f;
+                    Photographer.LookAtY = 10f;
+                    Photographer.LookAtZ = 1f;
                     scope.Deactivate();
                     scope.FOV = 70;
                         Function.Call("DISPLAY_RADAR",  1); 

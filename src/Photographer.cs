@@ -22,9 +22,9 @@ namespace PhotographerCS
         /// Look-at offset relative to the player, fed to GetOffsetPosition. It is reset to (0, 10,
         /// 0.55) on NumPad1, so the starting point is 10 units straight ahead at about head height.
         /// </summary>
-        public static float MagicnumberX = 30f;
-        public static float MagicnumberY = 0f;
-        public static float MagicnumberZ = 0f;
+        public static float LookAtX = 30f;
+        public static float LookAtY = 0f;
+        public static float LookAtZ = 0f;
         /// <summary>
         /// Each flag stays true from KeyDown until KeyUp, so holding a key keeps moving the view on
         /// every pass of Finder's 5 ms loop.
@@ -57,9 +57,9 @@ namespace PhotographerCS
                     // snapping the view back mid-aim.
                     if (!finding)
                     {
-                        MagicnumberX = 0f;
-                        MagicnumberY = 10f;
-                        MagicnumberZ = 0.55f;
+                        LookAtX = 0f;
+                        LookAtY = 10f;
+                        LookAtZ = 0.55f;
                         Key8Pressed = false;
                         Key2Pressed = false;
                         Key6Pressed = false;
