@@ -42,12 +42,12 @@ namespace PhotographerCS
             // A one-second interval is enough here, since key and draw events do not depend on
             // Tick.
             Interval = 1000;
-            KeyDown += new GTA.KeyEventHandler(AnimationExample_KeyDown);
-            KeyUp += new GTA.KeyEventHandler(AnimationExample_KeyUP);
+            KeyDown += new GTA.KeyEventHandler(Photographer_KeyDown);
+            KeyUp += new GTA.KeyEventHandler(Photographer_KeyUp);
             PerFrameDrawing += new GraphicsEventHandler(CameraScope_PerFrameDrawing);
         }
 
-        private void AnimationExample_KeyDown(object sender, GTA.KeyEventArgs e)
+        private void Photographer_KeyDown(object sender, GTA.KeyEventArgs e)
         {
             if (e.Key == Keys.NumPad1)
             {
@@ -116,7 +116,7 @@ namespace PhotographerCS
                 }
             }
         }
-        private void AnimationExample_KeyUP(object sender, GTA.KeyEventArgs e)
+        private void Photographer_KeyUp(object sender, GTA.KeyEventArgs e)
         {
             // Releases are ignored when not aiming. A flag left true is cleared on the next
             // NumPad1 press.
