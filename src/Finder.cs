@@ -15,7 +15,7 @@ namespace PhotographerCS
     /// </summary>
     public class Finder : Script
     {
-        GTA.Object SRLC = null;
+        GTA.Object cameraProp = null;
         AnimationSet anims = new AnimationSet("amb@tourist_camera");
         AnimationFlags animflags = AnimationFlags.Unknown12 | AnimationFlags.Unknown11 | AnimationFlags.Unknown09;
 
@@ -42,11 +42,11 @@ namespace PhotographerCS
                     Player.IgnoredByEveryone = false;
                     // Retries until the prop exists, because CreateObject may not give a live
                     // object on the first call.
-                    while (!Exists(SRLC))
+                    while (!Exists(cameraProp))
                     {
-                        SRLC = World.CreateObject("CJ_CAMERA", Player.Character.Position);
+                        cameraProp = World.CreateObject("CJ_CAMERA", Player.Character.Position);
                     }
-                    SRLC.AttachToPed(Player.Character, Bone.RightHand, new Vector3(0.01f,-0.01f,0), new Vector3(0, 0 ,0));
+                    cameraProp.AttachToPed(Player.Character, Bone.RightHand, new Vector3(0.01f,-0.01f,0), new Vector3(0, 0 ,0));
                     Player.Character.Animation.Play(anims, "take_pictures", 4f, animflags);
                     Wait(1700);
                     Player.Character.FreezePosition = false;
@@ -174,9 +174,9 @@ namespace PhotographerCS
                             Function.Call("DISPLAY_HUD" ,  1);
                             Player.CanControlCharacter = true;
                             Player.Character.FreezePosition = false;
-                            if (Exists(SRLC))
+                            if (Exists(cameraProp))
                             {
-                                SRLC.Delete();
+                                cameraProp.Delete();
                             }
                             return;
                         }
@@ -255,9 +255,9 @@ namespace PhotographerCS
                     Photographer.finding = false;
                     Photographer.shutter = false;
                     Player.Character.Animation.WaitUntilFinished(anims, "take_pictures");
-                    if(Exists(SRLC))
+                    if(Exists(cameraProp))
                     {
-                        SRLC.Delete();
+                        cameraProp.Delete();
                     }
                     
                 }
