@@ -197,14 +197,14 @@ namespace PhotographerCS
                             // window.
                             g.CopyFromScreen(new Point(0, 0), new Point(0, 0), image.Size);
                             g.Dispose();
-                            ImageCodecInfo jgpEncoder = null;
+                            ImageCodecInfo jpegEncoder = null;
                             ImageCodecInfo[] encoders = ImageCodecInfo.GetImageEncoders();
                             for (int i = 0; i < encoders.Length; i++)
                             {
                                 ImageCodecInfo ici = encoders[i];
                                 if (ici.FormatID == ImageFormat.Jpeg.Guid)
                                 {
-                                    jgpEncoder = ici;
+                                    jpegEncoder = ici;
                                     break;
                                 }
                             }
@@ -213,7 +213,7 @@ namespace PhotographerCS
                             parameters.Param[0] = parameter;
                             // If no JPEG encoder is found, the code falls back to the default JPEG
                             // save, which skips the quality 95 setting.
-                            if(jgpEncoder == null)
+                            if(jpegEncoder == null)
                             {
                                 // The file name has seconds resolution, so two shots in the same
                                 // second write to the same file.
@@ -221,7 +221,7 @@ namespace PhotographerCS
                             }
                             else
                             {
-                                image.Save(@"scripts/Photo/" + DateTime.Now.ToString("yyMMddHHmmss") + ".jpg", jgpEncoder, parameters);
+                                image.Save(@"scripts/Photo/" + DateTime.Now.ToString("yyMMddHHmmss") + ".jpg", jpegEncoder, parameters);
                             }
                         }
                     }
