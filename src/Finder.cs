@@ -227,7 +227,7 @@ namespace PhotographerCS
                     }
                     catch
                     {
-                        // Save throws when the scripts\Photo folder does not exist; the message
+                        // Save throws when the scripts/Photo folder does not exist; the message
                         // tells the player to create it.
                         Game.DisplayText("Failed saving image.make sure exists 'Photo' folder.", 10000);
                     }
